@@ -2,12 +2,7 @@ using System;
 using System.Data.SqlClient;
 using System.Data.OleDb;
 using System.IO;
-using UFIDA.U8.Workflow.Graphxml._enum;
-using UFIDA.U8.Workflow.Graphxml;
-using UFIDA.U8.Workflow.Stencil.Normal;
 using UFIDA.U8.WorkFlow.ProcessResourceManager;
-using UFIDA.U8.Workflow.GraphLib.Shapes;
-using UFIDA.U8.Workflow.Graph;
 using UFIDA.U8.Workflow.GraphLib.UI;
 
 namespace UFIDA.U8.Audit.AuditFlowStatusView
