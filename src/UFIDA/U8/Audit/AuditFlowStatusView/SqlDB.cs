@@ -41,7 +41,7 @@ namespace UFIDA.U8.Audit.AuditFlowStatusView
             SqlConnection Conn = null;
             try
             {
-                Conn = new SqlConnection(constr);
+                Conn = new SqlConnection(OleToSqlCon(constr));
                 Conn.Open();
                 SqlCommand cmd = new SqlCommand(sqlStr, Conn);
                 cmd.ExecuteNonQuery();
@@ -105,7 +105,7 @@ namespace UFIDA.U8.Audit.AuditFlowStatusView
             SqlConnection Conn = null;
             try
             {
-                Conn = new SqlConnection(constr);
+                Conn = new SqlConnection(OleToSqlCon(constr));
                 Conn.Open();
                 SqlCommand cmd = new SqlCommand(sqlStr, Conn);
                 // CloseConnection ties the connection's lifetime to the reader, so callers must
@@ -129,7 +129,7 @@ namespace UFIDA.U8.Audit.AuditFlowStatusView
             SqlConnection Conn = null;
             try
             {
-                Conn = new SqlConnection(constr);
+                Conn = new SqlConnection(OleToSqlCon(constr));
                 Conn.Open();
                 cmd.Connection = Conn;
                 SqlDataReader sqlReader = cmd.ExecuteReader(CommandBehavior.CloseConnection);
@@ -151,7 +151,7 @@ namespace UFIDA.U8.Audit.AuditFlowStatusView
             SqlConnection Conn = null;
             try
             {
-                Conn = new SqlConnection(constr);
+                Conn = new SqlConnection(OleToSqlCon(constr));
                 Conn.Open();
                 SqlCommand cmd = new SqlCommand(sqlStr, Conn);
                 // The adapter runs sqlStr on its own, so the SqlCommand made on the line above
@@ -282,7 +282,7 @@ namespace UFIDA.U8.Audit.AuditFlowStatusView
         /// Same prefix-stripping rule as ExecNonQuery(SqlCommand): the text after the first ';' is
         /// returned.
         /// </summary>
-        private string OleToSqlCon(string con)
+        private static string OleToSqlCon(string con)
         {
             int index = con.IndexOf(";");
             string retstr = con.Substring(index + 1);

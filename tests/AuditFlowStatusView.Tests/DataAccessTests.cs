@@ -1,0 +1,59 @@
+using System;
+using System.Data;
+using System.Data.SqlClient;
+using System.IO;
+using persistent;
+using UFIDA.U8.Audit.AuditFlowStatusView;
+using Xunit;
+
+namespace AuditFlowStatusView.Tests
+{
+    [Collection("SqlServer")]
+    public class DataAccessTests
+    {
+        private readonly SqlServerFixture _db;
+
+        public DataAccessTests(SqlServerFixture db)
+        {
+            _db = db;
+            _db.SignIn();
+        }
+
+        [Fact]
+        public void XmlPersistentLoadsDesignAndHistoryVersion()
+        {
+            Guid wkid = Guid.NewGuid(), pdid = Guid.NewGuid();
+            string design = SqlServerFixture.NewModel(), history = SqlServerFixture.NewModel();
+            _db.Execute("insert into Table_WorkFlow (WK_ID,Status,BinaryData) values (@p0,1,@p1)", wkid, SqlServerFixture.Compress(design));
+            _db.AddRelease("Table_WorkFlowReleaseHistory", pdid, wkid, 1, 7, history);
+            XMLPersistent persistent = new XMLPersistent();
+
+            Assert.Equal(design, File.ReadAllText(persistent.LoadData(_db.ConnString, wkid.ToString())));
+            Assert.Equal(history, File.ReadAllText(persistent.LoadData(_db.ConnString, "001", "2026", wkid.ToString(), "7")));
+            Assert.False(File.Exists(persistent.LoadData(_db.ConnString, Guid.NewGuid().ToString())));
+        }
+
+        [Fact]
+        public void SqlDbClientHelpersShareTheOleDbConnectionString()
+        {
+            SqlDB.ExecNonQuery("create table SqlDBCheck (n int)");
+            SqlCommand insert = new SqlCommand("insert into SqlDBCheck (n) values (@n)");
+            insert.Parameters.AddWithValue("@n", 7);
+            SqlDB.ExecNonQuery(insert);
+
+            Assert.Equal(7, SqlDB.GetDataSet("select n from SqlDBCheck").Tables["t"].Rows[0]["n"]);
+            using (SqlDataReader reader = SqlDB.GetDataReader("select n from SqlDBCheck"))
+            {
+                Assert.True(reader.Read());
+                Assert.Equal(7, reader.GetInt32(0));
+            }
+            SqlCommand select = new SqlCommand("select count(*) from SqlDBCheck where n=@n");
+            select.Parameters.AddWithValue("@n", 7);
+            using (SqlDataReader reader = SqlDB.GetDataReader(select))
+            {
+                Assert.True(reader.Read());
+            }
+            Assert.Throws<SqlException>(() => SqlDB.ExecNonQuery("select n from NoSuchTable"));
+        }
+    }
+}
