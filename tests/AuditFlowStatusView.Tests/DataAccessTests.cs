@@ -1,3 +1,4 @@
+extern alias main;
 using System;
 using System.Data;
 using System.Data.SqlClient;
@@ -5,6 +6,7 @@ using System.IO;
 using persistent;
 using UFIDA.U8.Audit.AuditFlowStatusView;
 using Xunit;
+using OleDbCommand = main::System.Data.OleDb.OleDbCommand;
 
 namespace AuditFlowStatusView.Tests
 {
@@ -34,6 +36,24 @@ namespace AuditFlowStatusView.Tests
         }
 
         [Fact]
+        public void ModelWriterWritesDesignCurrentAndHistoryModels()
+        {
+            Guid wkid = Guid.NewGuid(), pdid = Guid.NewGuid();
+            string design = SqlServerFixture.NewModel(), first = SqlServerFixture.NewModel(), second = SqlServerFixture.NewModel(), old = SqlServerFixture.NewModel();
+            _db.Execute("insert into Table_WorkFlow (WK_ID,Status,BinaryData) values (@p0,0,@p1),(@p0,1,@p2)", wkid, SqlServerFixture.Compress(old), SqlServerFixture.Compress(design));
+            _db.AddRelease("Table_WorkFlowRelease", pdid, wkid, 1, 1, first);
+            _db.AddRelease("Table_WorkFlowRelease", pdid, wkid, 2, 2, second);
+            _db.AddRelease("Table_WorkFlowReleaseHistory", pdid, wkid, 0, 9, old);
+            ModelWriter writer = new ModelWriter();
+
+            Assert.Equal(design, File.ReadAllText(writer.GetModelFile("001", "2026", wkid.ToString(), "")));
+            Assert.Equal(second, File.ReadAllText(writer.GetModelFile("001", "2026", wkid.ToString(), "current")));
+            Assert.Equal(old, File.ReadAllText(writer.GetModelFile("001", "2026", wkid.ToString(), "9")));
+            Assert.Equal(first, File.ReadAllText(writer.GetInstModelFile(pdid.ToString(), "1")));
+            Assert.Equal("Have no Model File!", Assert.Throws<Exception>(() => writer.GetInstModelFile(pdid.ToString(), "5")).Message);
+        }
+
+        [Fact]
         public void SqlDbClientHelpersShareTheOleDbConnectionString()
         {
             SqlDB.ExecNonQuery("create table SqlDBCheck (n int)");
@@ -54,6 +74,23 @@ namespace AuditFlowStatusView.Tests
                 Assert.True(reader.Read());
             }
             Assert.Throws<SqlException>(() => SqlDB.ExecNonQuery("select n from NoSuchTable"));
+        }
+
+        [Fact]
+        public void SqlDbOleDbHelpersGoThroughTheReplacementProvider()
+        {
+            SqlDB.ExecOleNonQuery("create table OleDbCheck (n int, b image)");
+            OleDbCommand insert = new OleDbCommand("insert into OleDbCheck (n, b) values (?, ?)");
+            insert.Parameters.AddWithValue("@n", 5);
+            insert.Parameters.AddWithValue("@b", new byte[] { 1, 2, 3 });
+            SqlDB.ExecOleNonQuery(insert);
+
+            var reader = SqlDB.GetOleDbDataReader("select b from OleDbCheck");
+            byte[] bytes = new byte[8];
+            Assert.True(reader.HasRows && reader.Read());
+            Assert.Equal(3, reader.GetBytes(0, 0, bytes, 0, 8));
+            reader.Close();
+            Assert.Throws<main::System.Data.OleDb.OleDbException>(() => SqlDB.GetOleDbDataReader("select n from NoSuchTable"));
         }
     }
 }
