@@ -48,6 +48,7 @@ namespace UFIDA.U8.Audit.AuditFlowStatusView
         /// </summary>
         public FlowStatusView(_clsLogin login, TaskItem task)
         {
+            _task = task;
             initialize();
             Init(); 
             LoginInfo.setLoginInfo(login);//初始化从任务列表里面传递进来的的登陆信息
@@ -66,6 +67,7 @@ namespace UFIDA.U8.Audit.AuditFlowStatusView
         {
             Init();
             initialize();
+            _control.Task = _task;
             // The portal site must already be available here; the constructor that takes a login
             // does not use it.
             CommonUtils.SetLogin(site.Advisor.Login.LoginObject);
@@ -104,9 +106,8 @@ namespace UFIDA.U8.Audit.AuditFlowStatusView
             int lastindex = strOleDBConst.IndexOf(";", firstindex + 1);
             if (lastindex < 0)
             {
-                // With no ';' after PROVIDER, this returns the text between the first character
-                // and the keyword, dropping the first character.
-                return OleDBConnectionString.Substring(1, firstindex - 1);
+                // With no ';' after PROVIDER, the provider entry runs to the end and is cut off.
+                return OleDBConnectionString.Substring(0, firstindex);
             }
             // Removes "PROVIDER=...;" including its semicolon. For example,
             // "PROVIDER=SQLOLEDB;Data Source=x" becomes "Data Source=x".
@@ -159,6 +160,7 @@ namespace UFIDA.U8.Audit.AuditFlowStatusView
 
                 Login = site.Advisor.Login.LoginObject;
                 CommonUtils.SetLogin(Login);
+                LoginInfo.setLoginInfo(Login);
                 // The message is stored on the control and only a bare notification is posted. The
                 // control reads _tempMessage later on its UI thread, so a newer message may
                 // replace it first.
