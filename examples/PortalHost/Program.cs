@@ -27,7 +27,7 @@ namespace PortalHost
             }
             string piid = args[args.Length - 1];
 
-            clsLogin login = new clsLogin { dataSource = ConfigurationManager.AppSettings["AccID"] };
+            clsLogin login = new clsLogin { dataSource = ConfigurationManager.AppSettings["DataSource"] };
             login.UserData.AccID = ConfigurationManager.AppSettings["AccID"];
             login.UserData.iYear = ConfigurationManager.AppSettings["Year"];
             login.UserData.UserId = ConfigurationManager.AppSettings["UserId"];

@@ -22,6 +22,17 @@ namespace AuditFlowStatusView.Tests
         }
 
         [Fact]
+        public void SetLoginInfoFromClsLoginAsksTheWorkflowDatabase()
+        {
+            Assert.True(LoginInfo.setLoginInfo(LoginInfoTests.NewLogin("PROVIDER=SQLOLEDB;" + _db.ConnString)));
+
+            string server = _db.ConnString.Split(';')[0].Substring("Data Source=".Length);
+            Assert.Equal(server, LoginInfo.getMOMServer());
+            Assert.Equal(server, LoginInfo.Instance().EngineHost);
+            Assert.False(LoginInfo.setLoginInfo(LoginInfoTests.NewLogin("Data Source=127.0.0.1,1;User ID=sa;Password=sa;Connect Timeout=1")));
+        }
+
+        [Fact]
         public void XmlPersistentLoadsDesignAndHistoryVersion()
         {
             Guid wkid = Guid.NewGuid(), pdid = Guid.NewGuid();

@@ -33,7 +33,7 @@ namespace AuditFlowStatusView.Tests
             });
             string line = _server.StandardOutput.ReadLine();
             if (line == null || !line.StartsWith("listening")) throw new InvalidOperationException("The SQL Server stand-in did not start: " + line);
-            ConnString = "Data Source=127.0.0.1," + port + ";User ID=sa;Password=sa;Initial Catalog=UFDATA_001_2026";
+            ConnString = "Data Source=127.0.0.1," + port + ";User ID=sa;Password=sa;Initial Catalog=Audit";
         }
 
         /// <summary>Signs in to the stand-in as the portal does and points SqlDB at it.</summary>
