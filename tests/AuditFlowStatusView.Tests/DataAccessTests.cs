@@ -67,10 +67,14 @@ namespace AuditFlowStatusView.Tests
         [Fact]
         public void SqlDbClientHelpersShareTheOleDbConnectionString()
         {
+            // One connection in the pool: a helper that leaves its connection open stops the next.
+            SqlDB._ConnectString += ";Max Pool Size=1";
             SqlDB.ExecNonQuery("create table SqlDBCheck (n int)");
             SqlCommand insert = new SqlCommand("insert into SqlDBCheck (n) values (@n)");
             insert.Parameters.AddWithValue("@n", 7);
             SqlDB.ExecNonQuery(insert);
+            SqlDB.ExecNonQuery(_db.ConnString + ";Max Pool Size=1", "insert into SqlDBCheck (n) values (8)");
+            SqlDB.ExecNonQuery(_db.ConnString + ";Max Pool Size=1", "insert into SqlDBCheck (n) values (9)");
 
             Assert.Equal(7, SqlDB.GetDataSet("select n from SqlDBCheck").Tables["t"].Rows[0]["n"]);
             using (SqlDataReader reader = SqlDB.GetDataReader("select n from SqlDBCheck"))
@@ -90,11 +94,14 @@ namespace AuditFlowStatusView.Tests
         [Fact]
         public void SqlDbOleDbHelpersGoThroughTheReplacementProvider()
         {
+            SqlDB._ConnectString += ";Max Pool Size=1";
             SqlDB.ExecOleNonQuery("create table OleDbCheck (n int, b image)");
             OleDbCommand insert = new OleDbCommand("insert into OleDbCheck (n, b) values (?, ?)");
             insert.Parameters.AddWithValue("@n", 5);
             insert.Parameters.AddWithValue("@b", new byte[] { 1, 2, 3 });
             SqlDB.ExecOleNonQuery(insert);
+            SqlDB.ExecOleNonQuery(SqlDB._ConnectString, "update OleDbCheck set n = 6");
+            Assert.Throws<main::System.Data.OleDb.OleDbException>(() => SqlDB.ExecOleNonQuery(new OleDbCommand("insert into NoSuchTable (n) values (1)")));
 
             var reader = SqlDB.GetOleDbDataReader("select b from OleDbCheck");
             byte[] bytes = new byte[8];

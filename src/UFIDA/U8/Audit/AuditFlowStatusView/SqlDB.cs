@@ -50,6 +50,13 @@ namespace UFIDA.U8.Audit.AuditFlowStatusView
             {
                 throw e;
             }
+            finally
+            {
+                if (Conn != null)
+                {
+                    Conn.Close();
+                }
+            }
         }
         /// <summary>
         /// 执行一条非查询SqlCommand
@@ -74,6 +81,13 @@ namespace UFIDA.U8.Audit.AuditFlowStatusView
             {
                 throw e;
             }
+            finally
+            {
+                if (Conn != null)
+                {
+                    Conn.Close();
+                }
+            }
 
         }
         /// <summary>
@@ -93,6 +107,13 @@ namespace UFIDA.U8.Audit.AuditFlowStatusView
             catch (SqlException e)
             {
                 throw e;
+            }
+            finally
+            {
+                if (Conn != null)
+                {
+                    Conn.Close();
+                }
             }
         }
         /// <summary>
@@ -191,6 +212,13 @@ namespace UFIDA.U8.Audit.AuditFlowStatusView
             {
                 throw e;
             }
+            finally
+            {
+                if (Conn != null)
+                {
+                    Conn.Close();
+                }
+            }
         }
         /// <summary>
         /// 执行一条非查询OleDbCommand
@@ -209,6 +237,14 @@ namespace UFIDA.U8.Audit.AuditFlowStatusView
             catch (OleDbException e)
             {
                 string _strErr = e.Message;
+                throw e;
+            }
+            finally
+            {
+                if (Conn != null)
+                {
+                    Conn.Close();
+                }
             }
 
         }
@@ -229,6 +265,13 @@ namespace UFIDA.U8.Audit.AuditFlowStatusView
             catch (SqlException e)
             {
                 throw e;
+            }
+            finally
+            {
+                if (Conn != null)
+                {
+                    Conn.Close();
+                }
             }
         }
         /// <summary>
