@@ -85,6 +85,17 @@ namespace AuditFlowStatusView.Tests
 
             Assert.Equal(wang, Assert.Single(FlowInstance.GetTaskReAssignFromPIID(piid, activity, 1, conn, "001", "2026"))["FromUserId"]);
             Assert.Equal("Agreed", FlowInstance.GetLastExcutedOpinion(piid, activity, conn, li, "001", "2026"));
+            // At a second activity Li finished two tasks, the later one stored last; Wang gave no opinion.
+            string next = Guid.NewGuid().ToString();
+            Guid earlier = Guid.NewGuid(), later = Guid.NewGuid(), silent = Guid.NewGuid();
+            AddTask(earlier, li, piid, next, 2, null, null);
+            AddTask(later, li, piid, next, 2, null, null);
+            AddTask(silent, wang, piid, next, 2, null, null);
+            _db.Execute("update table_task set cEndTime=@p1 where cTK_ID=@p0", later, new DateTime(2026, 12, 2, 12, 0, 0));
+            _db.Execute("insert into WFAudit (InstanceId,ActivatyID,TaskId,OperatorId,Opinion) values (@p0,@p1,@p2,@p5,'Earlier'),(@p0,@p1,@p3,@p5,'Later'),(@p0,@p1,@p4,@p6,NULL)",
+                new Guid(piid), new Guid(next), earlier, later, silent, li, wang);
+            Assert.Equal("Later", FlowInstance.GetLastExcutedOpinion(piid, next, conn, li, "001", "2026"));
+            Assert.Equal("", FlowInstance.GetLastExcutedOpinion(piid, next, conn, wang, "001", "2026"));
             Assert.Equal(li, Assert.Single(FlowInstance.GetActivityActualPerformerFromPIID(piid, activity, conn, "001", "2026"))["OperatorId"]);
         }
 
@@ -95,8 +106,10 @@ namespace AuditFlowStatusView.Tests
             string startTime = "before", starter = "before";
             int flag = -1;
             FlowInstance.ReadInstanceInfo(_db.ConnString, unknown, ref startTime, ref starter, ref flag);
+            string account = "before", year = "before", modelId = "before";
+            FlowInstance.ReadInstanceInfo(_db.ConnString, unknown, ref account, ref year, ref modelId);
 
-            Assert.Equal(new object[] { "before", "before", -1 }, new object[] { startTime, starter, flag });
+            Assert.Equal(new object[] { "before", "before", -1, "before", "before", "before" }, new object[] { startTime, starter, flag, account, year, modelId });
             Assert.Equal("", new FlowInstance().GetPDIDFromPIID(unknown));
             Assert.Equal(0, FlowInstance.GetVersionFromPIID(_db.ConnString, unknown));
             Assert.Null(FlowInstance.GetTaskInfoFromPIID(unknown, unknown, 0, _db.ConnString, "", "2026"));

@@ -80,6 +80,11 @@ namespace UFIDA.U8.Audit.AuditFlowStatusView
                     }
                 }
                 myReader.Close();
+                // An unknown PIID has no PDID to look up; the ref outputs keep the caller's values.
+                if (PDID == "")
+                {
+                    return;
+                }
 
                 string SelectStr = "select WK_ID,cAcc_Id,cYear from  ";
                 string WhereStr = " where PDID=@PDID And Version=@Version ";
@@ -95,9 +100,6 @@ namespace UFIDA.U8.Audit.AuditFlowStatusView
                 SQLString += WhereStr;
                 myCommand = new SqlCommand(SQLString, objConn);
                 myCommand.Parameters.Add(new SqlParameter("@PDID", SqlDbType.UniqueIdentifier));
-                // If the first query found no row, PDID is still "" here and new Guid throws
-                // FormatException. Only SqlException is caught, so that exception leaves this
-                // method.
                 myCommand.Parameters["@PDID"].Value = new System.Guid(PDID);
                 myCommand.Parameters.Add(new SqlParameter("@Version", SqlDbType.Int));
                 myCommand.Parameters["@Version"].Value = iVersion;
@@ -532,11 +534,11 @@ namespace UFIDA.U8.Audit.AuditFlowStatusView
             {
                 return null;
             }
-            // The inner query takes an arbitrary completed task (state '2') of this user at this
-            // activity, since there is no ORDER BY. The outer query again requires that the
-            // opinion's operator is the same user.
+            // The inner query takes the last completed task (state '2') of this user at this
+            // activity. The outer query again requires that the opinion's operator is the same
+            // user.
             string SQLString = "select top 1 Opinion from WFAudit where TaskId = (select top 1 convert(varchar(50),cTK_ID) from table_task " +
-                                    " where cUserID=@userid and cProcInstID =@PIID and cActivityInstID=@activityID and cTK_State ='2') and  operatorid=@userid";
+                                    " where cUserID=@userid and cProcInstID =@PIID and cActivityInstID=@activityID and cTK_State ='2' order by cEndTime desc) and  operatorid=@userid";
 
             SqlConnection objConn = null;
             String Opinion = String.Empty;
@@ -556,9 +558,8 @@ namespace UFIDA.U8.Audit.AuditFlowStatusView
                 while (myReader.Read())
                 {
                     // The loop ends with the value of the last row read, and the query returns at
-                    // most one row. GetString throws on a NULL Opinion; that exception is not a
-                    // SqlException, so the catch below does not handle it.
-                    Opinion = myReader.GetString(0);
+                    // most one row. A NULL Opinion gives an empty string.
+                    Opinion = myReader.IsDBNull(0) ? String.Empty : myReader.GetString(0);
                 }
                 myReader.Close();
             }
