@@ -50,6 +50,7 @@ namespace AuditFlowStatusView.Tests
             Guid piid = AddInstance(out model);
             Guid otherPiid = AddInstance(out other);
             FlowStatusView view = new FlowStatusView(_login, new TaskItem { PIID = piid.ToString() }) { site = new Site(_login) };
+            Assert.Same(_login, view.Login);
             using (Form form = Show(view.CreatePartControl()))
             {
                 Pump(() => Graph(form).Text != "");

@@ -48,6 +48,7 @@ namespace UFIDA.U8.Audit.AuditFlowStatusView
         /// </summary>
         public FlowStatusView(_clsLogin login, TaskItem task)
         {
+            _login = login;
             _task = task;
             initialize();
             Init(); 
