@@ -17,10 +17,11 @@ namespace persistent
 		}
         void SaveMemoryStream(MemoryStream ms, string FileName)
         {
-            FileStream outStream = new FileStream(FileName, FileMode.Create, FileAccess.Write, FileShare.Read);
-            ms.WriteTo(outStream);
-            outStream.Flush();
-            outStream.Close();
+            using (FileStream outStream = new FileStream(FileName, FileMode.Create, FileAccess.Write, FileShare.Read))
+            {
+                ms.WriteTo(outStream);
+                outStream.Flush();
+            }
         }
 
         /// <summary>

@@ -563,7 +563,7 @@ namespace UFIDA.U8.Audit.AuditFlowStatusView
             // ID returns false, and the rest of the fields stay as they were.
             _instance.ud = u8LoginObject.GetLoginInfo();
 
-            if (_instance.ud.AccID == "")
+            if (_instance.ud != null && _instance.ud.AccID == "")
                 return false;
             if (_instance.ud != null)
             {
@@ -622,7 +622,7 @@ namespace UFIDA.U8.Audit.AuditFlowStatusView
             _instance.u8Login = (SelsaRo.U8.Framework.Login.UI.clsLogin)u8LoginObject;
             _instance.ud = u8LoginObject.GetLoginInfo();
 
-            if (_instance.ud.AccID == "")
+            if (_instance.ud != null && _instance.ud.AccID == "")
                 return false;
             if (_instance.ud != null)
             {
@@ -651,6 +651,10 @@ namespace UFIDA.U8.Audit.AuditFlowStatusView
                 }
 
                 _instance.EngineHost = wfProxy.GetEngineServerName(ref message);
+                if (message != "")
+                {
+                    return false;
+                }
                 _instance.LoginTime = System.DateTime.Now.ToLongTimeString();
                 _instance.AppServer = _instance.ud.AppServer;
                 _instance.LoginId = _instance.ud.UserId;

@@ -97,6 +97,7 @@ namespace UFIDA.U8.Audit.AuditFlowStatusView
             }
             else
             {
+                odr.Close();
                 throw new Exception("Have no Model File!");
             }
 
@@ -105,10 +106,11 @@ namespace UFIDA.U8.Audit.AuditFlowStatusView
 
         void SaveMemoryStream(MemoryStream ms, string FileName)
         {
-            FileStream outStream = new FileStream(FileName, FileMode.Create, FileAccess.Write, FileShare.Read);
-            ms.WriteTo(outStream);
-            outStream.Flush();
-            outStream.Close();
+            using (FileStream outStream = new FileStream(FileName, FileMode.Create, FileAccess.Write, FileShare.Read))
+            {
+                ms.WriteTo(outStream);
+                outStream.Flush();
+            }
         }
 
         /// <summary>
