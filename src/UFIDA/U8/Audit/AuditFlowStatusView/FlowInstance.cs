@@ -307,9 +307,8 @@ namespace UFIDA.U8.Audit.AuditFlowStatusView
         //取得该单据的工作状态
         public static int GetFlagcodeFromPIID(string mConnectionString, string PIID)
         {
-            // The variable is named iVersion but it holds the flag code. 0 is returned when no row
-            // is found or on error.
-            int iVersion = 0;
+            // 0 is returned when no row is found or on error.
+            int iFlag = 0;
             string SQLString = "select flagcode from WF_ActiveFlow Where PIID =@PIID ";
             SqlConnection objConn = new SqlConnection(mConnectionString);
             try
@@ -323,7 +322,7 @@ namespace UFIDA.U8.Audit.AuditFlowStatusView
                 {
                     if (myReader.Read())
                     {
-                        iVersion = Convert.ToInt32(myReader["flagcode"].ToString());
+                        iFlag = Convert.ToInt32(myReader["flagcode"].ToString());
                     }
                 }
                 myReader.Close();
@@ -336,7 +335,7 @@ namespace UFIDA.U8.Audit.AuditFlowStatusView
             {
                 objConn.Close();
             }
-            return iVersion;
+            return iFlag;
         }
 
         public static string GetUserName(IList list, string connStr)

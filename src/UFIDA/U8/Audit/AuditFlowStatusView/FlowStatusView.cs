@@ -84,7 +84,7 @@ namespace UFIDA.U8.Audit.AuditFlowStatusView
         /// <param name="auditItemInfo"></param>
         /// <param name="executeResult"></param>
         /// <returns></returns>
-        ISelection CreateSection(AuditItemInfo auditItemInfo, bool executeResult)
+        ISelection CreateSelection(AuditItemInfo auditItemInfo, bool executeResult)
         {
             CommonUtils _comUtils = new CommonUtils();//用于处理语言
             return _comUtils.CreateVoucherSelection(auditItemInfo, executeResult);
