@@ -35,9 +35,8 @@ namespace persistent
             
             //文件的保存位置为操作系统的Temp目录
             string FilePath = System.IO.Path.GetTempPath();
-            string Id = sguid;
 
-            string Filename = FilePath + "\\" + Id + ".upd";
+            string Filename = FilePath + "\\" + sguid + ".upd";
             string path = Filename + ".tmp";
 
             // Clears any leftover .tmp file from an earlier load, so Create starts from an empty
@@ -124,9 +123,8 @@ namespace persistent
 
             //文件的保存位置为操作系统的Temp目录
             string FilePath = System.IO.Path.GetTempPath();
-            string Id = processId;
 
-            string Filename = FilePath + "\\" + Id + ".upd";
+            string Filename = FilePath + "\\" + processId + ".upd";
             string path = Filename + ".tmp";
 
             System.IO.File.Delete(path);
@@ -150,8 +148,7 @@ namespace persistent
                         
                         }
                 }
-                string sqlString = "";
-                sqlString = "SELECT  WK_ID, BinaryData FROM Table_WorkFlowReleaseHistory  WHERE WK_ID = @WK_ID and DesignVersion=@Version";
+                string sqlString = "SELECT  WK_ID, BinaryData FROM Table_WorkFlowReleaseHistory  WHERE WK_ID = @WK_ID and DesignVersion=@Version";
 
                 SqlCommand cmd = new SqlCommand(sqlString, conn);
                 cmd.Parameters.Add(new SqlParameter("@WK_ID", System.Data.SqlDbType.UniqueIdentifier));

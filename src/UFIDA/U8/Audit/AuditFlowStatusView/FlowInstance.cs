@@ -29,18 +29,12 @@ namespace UFIDA.U8.Audit.AuditFlowStatusView
 
         public DataSet GetAllRelateInstances(string EngineServerName, string accountID, string year, string processid)
         {
-            DataSet InstanceList = new DataSet();
-            InstanceList = instanceManager.GetAccountInstanceList(EngineServerName, accountID, year, processid);
-
-            return InstanceList;
+            return instanceManager.GetAccountInstanceList(EngineServerName, accountID, year, processid);
         }
 
         public DataSet GetAllRelateInstances(string EngineServerName, string PIID)
         {
-            DataSet InstanceList = new DataSet();
-            InstanceList = instanceManager.GetAccountInstanceList(EngineServerName, PIID);
-
-            return InstanceList;
+            return instanceManager.GetAccountInstanceList(EngineServerName, PIID);
         }
         #endregion
 
@@ -57,12 +51,11 @@ namespace UFIDA.U8.Audit.AuditFlowStatusView
         //根据PIID取得Account Year PDID
         public static void ReadInstanceInfo(string mConnectionString, string PIID, ref string AccountID, ref string Year, ref string ModelID)
         {
-            string SQLString = "";
             string PDID = "";
             int iVersion = 0;
             // First step: find the process definition id and version of the running instance.
             // Second step: map that pair to the model id, account and year.
-            SQLString = "select PDID,Version from WF_ActiveFlow Where PIID =@PIID ";
+            string SQLString = "select PDID,Version from WF_ActiveFlow Where PIID =@PIID ";
             SqlConnection objConn = new SqlConnection(mConnectionString);
             try
             {

@@ -96,15 +96,14 @@ namespace UFIDA.U8.Audit.AuditFlowStatusView
         /// <returns></returns>
         private static string GetSQLConnctionStr(string OleDBConnectionString)
         {
-            string strOleDBConst = OleDBConnectionString;
             // The match is case-sensitive, so "Provider=" is not found and the string is returned
             // unchanged.
-            int firstindex = strOleDBConst.IndexOf("PROVIDER");
+            int firstindex = OleDBConnectionString.IndexOf("PROVIDER");
             if (firstindex < 0)
             {
                 return OleDBConnectionString;
             }
-            int lastindex = strOleDBConst.IndexOf(";", firstindex + 1);
+            int lastindex = OleDBConnectionString.IndexOf(";", firstindex + 1);
             if (lastindex < 0)
             {
                 // With no ';' after PROVIDER, the provider entry runs to the end and is cut off.

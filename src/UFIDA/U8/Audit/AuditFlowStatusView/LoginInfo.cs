@@ -619,7 +619,7 @@ namespace UFIDA.U8.Audit.AuditFlowStatusView
             {
                 _instance = new LoginInfo();
             }
-            _instance.u8Login = (SelsaRo.U8.Framework.Login.UI.clsLogin)u8LoginObject;
+            _instance.u8Login = u8LoginObject;
             _instance.ud = u8LoginObject.GetLoginInfo();
 
             if (_instance.ud != null && _instance.ud.AccID == "")
@@ -716,13 +716,12 @@ namespace UFIDA.U8.Audit.AuditFlowStatusView
             // Only an upper-case "PROVIDER" is recognized, because IndexOf is case-sensitive. Any
             // other string gets the SQLOLEDB prefix, e.g. "Data Source=srv;UID=sa" becomes
             // "Provider=SQLOLEDB; Data Source=srv;UID=sa". A null argument throws.
-            string uff = SQLDBConnectionString;
-            int pos = uff.IndexOf("PROVIDER");
+            int pos = SQLDBConnectionString.IndexOf("PROVIDER");
             if (pos >= 0)
             {
                 return SQLDBConnectionString;
             }
-            return "Provider=SQLOLEDB; " + uff;
+            return "Provider=SQLOLEDB; " + SQLDBConnectionString;
         }
 
         /// <summary>
@@ -735,8 +734,7 @@ namespace UFIDA.U8.Audit.AuditFlowStatusView
             // Removes the text from "PROVIDER" through the next ";". For example,
             // "PROVIDER=SQLOLEDB;Data Source=srv;UID=sa" becomes "Data Source=srv;UID=sa". A null
             // argument throws on IndexOf.
-            string uff = OleDBConnectionString;
-            int pos = uff.IndexOf("PROVIDER");
+            int pos = OleDBConnectionString.IndexOf("PROVIDER");
             if (pos < 0)
             {
                 //如果没有Provider，那么这个ConnectString肯定是来自SQLDB的。那么直接返回原来的值。
@@ -744,7 +742,7 @@ namespace UFIDA.U8.Audit.AuditFlowStatusView
             }
             // The search starts after "PROVIDER", so the ";" found is the one that ends the
             // provider entry.
-            int PosIndex = uff.IndexOf(";", pos + 1);
+            int PosIndex = OleDBConnectionString.IndexOf(";", pos + 1);
             if (PosIndex < 0)
             {
                 // With no ";" after it, the provider entry runs to the end and is cut off, e.g.
@@ -752,7 +750,7 @@ namespace UFIDA.U8.Audit.AuditFlowStatusView
                 return OleDBConnectionString.Substring(0, pos);
             }
             // Replace removes every occurrence of the provider entry, not just the first one.
-            return OleDBConnectionString.Replace(OleDBConnectionString.Substring(pos, PosIndex - pos + 1), ""); ;
+            return OleDBConnectionString.Replace(OleDBConnectionString.Substring(pos, PosIndex - pos + 1), "");
         }
         #endregion
 

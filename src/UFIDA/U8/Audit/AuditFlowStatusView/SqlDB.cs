@@ -236,7 +236,6 @@ namespace UFIDA.U8.Audit.AuditFlowStatusView
             }
             catch (OleDbException e)
             {
-                string _strErr = e.Message;
                 throw e;
             }
             finally
@@ -292,7 +291,6 @@ namespace UFIDA.U8.Audit.AuditFlowStatusView
             }
             catch (OleDbException oleDbe)
             {
-                string _strErr = oleDbe.Message;
                 throw oleDbe;
             }
 
