@@ -29,7 +29,7 @@ namespace UFIDA.U8.Audit.AuditFlowStatusView
 		/// <summary>
 		/// 取得OleDB字符串2
 		/// </summary>
-		///<返回无txp前缀的OLEDB互联串>		
+		/// <returns>无Provider前缀的OLEDB连接串</returns>
 		string OleDBString2{get;}
 		/// <summary>
 		/// 获取最近发生的错误

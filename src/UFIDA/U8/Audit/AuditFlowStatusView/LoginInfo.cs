@@ -191,7 +191,7 @@ namespace UFIDA.U8.Audit.AuditFlowStatusView
         }
 
         /// <summary>
-        /// 获取Masterframe数据库链接串 类型：OleDB.SqlConnection
+        /// 获取Masterframe数据库链接串 类型：OleDb.OleDbConnection
         /// </summary>
         public static string getWFOleConString()
         {
