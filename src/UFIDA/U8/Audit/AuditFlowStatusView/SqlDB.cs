@@ -67,12 +67,7 @@ namespace UFIDA.U8.Audit.AuditFlowStatusView
             SqlConnection Conn = null;
             try
             {
-                // Drops everything up to the first ';', presumably the OLE DB Provider part, so
-                // SqlConnection accepts the rest. With no ';', IndexOf returns -1 and the whole
-                // string is kept.
-                int index = constr.IndexOf(";");
-                string dbconstr = constr.Substring(index + 1);
-                Conn = new SqlConnection(dbconstr);
+                Conn = new SqlConnection(OleToSqlCon(constr));
                 Conn.Open();
                 cmd.Connection = Conn;
                 cmd.ExecuteNonQuery();
@@ -320,8 +315,8 @@ namespace UFIDA.U8.Audit.AuditFlowStatusView
 
         }
         /// <summary>
-        /// Same prefix-stripping rule as ExecNonQuery(SqlCommand): the text after the first ';' is
-        /// returned.
+        /// Drops everything up to the first ';', the OLE DB Provider part, so SqlConnection accepts
+        /// the rest. With no ';', IndexOf returns -1 and the whole string is kept.
         /// </summary>
         private static string OleToSqlCon(string con)
         {
